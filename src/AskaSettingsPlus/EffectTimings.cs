@@ -4,6 +4,14 @@ namespace AskaSettingsPlus
 {
     // Most categories apply as soon as their value is saved. The two listed here take effect
     // only after the world reloads.
+    internal enum EffectTiming
+    {
+        // Applies as soon as the value is saved.
+        AtOnce,
+        // Takes effect only after the world reloads.
+        WorldReload
+    }
+
     internal static class EffectTimings
     {
         private static readonly Dictionary<string, EffectTiming> ByCategory = new Dictionary<string, EffectTiming>

@@ -298,6 +298,20 @@ internal sealed partial class SettingsScreen
         return null;
     }
 
+    // The row of the EventSystem's selected object, looked up again only when the selection moves.
+    private SettingRow SelectedRow()
+    {
+        var events = EventSystem.current;
+        var selected = events != null ? events.currentSelectedGameObject : null;
+        if (selected == null) return null;
+        if (selected.Pointer != _selectedObject)
+        {
+            _selectedObject = selected.Pointer;
+            _selectedRow = RowOf(selected.transform);
+        }
+        return _selectedRow;
+    }
+
     // Under a controller the box goes beside the controls when it fits on their right. Otherwise it
     // goes beside the buttons under the controls, narrowed to the room there and its text shrunk to fit
     // the height — or, with too little room, it is hidden.
