@@ -47,6 +47,7 @@ namespace StandIn
             Time.frameCount = 0;
             Time.unscaledTime = 0f;
             Input.mousePosition = default;
+            SSSGame.InputManager.controls = new SSSGame.GameInputControls();
             SandSailorStudio.UI.MenuManager.CurrentInputMode = SandSailorStudio.UI.MenuManager.InputMode.MouseAndKeyboard;
         }
 

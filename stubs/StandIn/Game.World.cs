@@ -264,7 +264,7 @@ namespace SSSGame
 
     public class InputManager : MonoBehaviour
     {
-        public static GameInputControls controls { get; } = new();
+        public static GameInputControls controls { get; internal set; } = new();
     }
 }
 

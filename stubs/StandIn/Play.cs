@@ -24,8 +24,9 @@ namespace StandIn
         public static bool Click(string text)
         {
             var button = Active<Button>().FirstOrDefault(b => b.name == text || Plain(b.GetComponentInChildren<TMP_Text>()) == text);
-            button?.onClick.Invoke();
-            return button != null;
+            if (button == null) return false;
+            button.onClick.Invoke();
+            return true;
         }
 
         // Steps the row's stepper to the level, one press at a time.
