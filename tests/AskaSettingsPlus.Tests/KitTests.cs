@@ -46,6 +46,25 @@ namespace AskaSettingsPlus.Tests
         }
 
         [Fact]
+        public void The_screens_own_texts_follow_the_game_language()
+        {
+            var world = Session.Start();
+            world.Texts.SystemLanguage = Language.german;
+            Session.Do(Play.Pause);
+            Session.Do(() => Play.Click("Settings Plus"));
+            Session.Do(() => Play.Click("Startbedingungen"));
+            Assert.Equal("Health  (nach Neuladen)", Play.Plain(Play.Row("Health").nameLabel));
+            Session.Do(() => Play.Set("Health", 2));
+            Session.Do(() => Play.Click("Übernehmen"));
+            Assert.Equal("Die Änderungen wurden übernommen.\nWartet auf ein Neuladen der Welt: Health",
+                Play.Plain(Play.TopMenu.transform.Find("Note").GetComponent<TMP_Text>()));
+            Session.Do(() => Play.Set("Health", 0));
+            Session.Do(Play.Back);
+            Assert.Equal("Die geänderten Einstellungen vor dem Verlassen übernehmen?",
+                Play.TopMenu.GetComponent<ConfirmActionMenu>().messageText.text);
+        }
+
+        [Fact]
         public void AttachOnSpawn_AttachesToTheLocalPlayerOnce()
         {
             var world = Session.Start();
