@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 namespace AskaSettingsPlus
 {
-    // Most categories apply as soon as their value is saved. The two listed here take effect
-    // only after the world reloads.
     internal enum EffectTiming
     {
         // Applies as soon as the value is saved.
@@ -12,6 +10,8 @@ namespace AskaSettingsPlus
         WorldReload
     }
 
+    // Most categories apply as soon as their value is saved. The two listed here take effect
+    // only after the world reloads.
     internal static class EffectTimings
     {
         private static readonly Dictionary<string, EffectTiming> ByCategory = new Dictionary<string, EffectTiming>

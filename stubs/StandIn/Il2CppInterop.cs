@@ -221,7 +221,6 @@ namespace Il2CppSystem
         internal Type(System.Type managed) => Managed = managed;
 
         public string Name => Managed.Name;
-        public string FullName => Managed.FullName;
     }
 
     public class Delegate : Object

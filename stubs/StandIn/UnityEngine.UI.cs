@@ -336,8 +336,5 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : UnityEngine.UI.Selectable
-    {
-        public TMP_Text textComponent { get; set; }
-    }
+    public class TMP_InputField : UnityEngine.UI.Selectable { }
 }

@@ -246,7 +246,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -501,7 +500,6 @@ namespace UnityEngine
 
         public static Color clear => new(0f, 0f, 0f, 0f);
         public static Color white => new(1f, 1f, 1f, 1f);
-        public static Color black => new(0f, 0f, 0f, 1f);
 
         public override string ToString() => "#" + ColorUtility.ToHtmlStringRGB(this) + (a < 1f ? $"@{a:0.##}" : "");
     }
@@ -574,34 +572,26 @@ namespace UnityEngine
     {
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public int width { get; protected set; }
-        public int height { get; protected set; }
     }
 
     public sealed class Texture2D : Texture
     {
         private Color[] _pixels;
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            this.width = width;
-            this.height = height;
-            _pixels = new Color[width * height];
-        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => _pixels = new Color[width * height];
 
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply() { }
     }
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector4 border { get; private set; }
+        private Texture2D _texture;
+        private Rect _rect;
+        private Vector4 _border;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
             SpriteMeshType meshType, Vector4 border) =>
-            new() { texture = texture, rect = rect, border = border };
+            new() { _texture = texture, _rect = rect, _border = border };
     }
 }
