@@ -34,7 +34,7 @@ namespace StandIn
         {
             var row = Row(setting);
             var steps = row?.stepper;
-            var selector = steps != null ? Selector(steps) : null;
+            var selector = steps != null ? steps.Setting : null;
             if (selector == null || level < 0 || level >= selector.values.Length) return false;
             while (selector.GetSelectedLevel() != level)
             {
@@ -85,8 +85,6 @@ namespace StandIn
         public static WorldCustomizationSelectorPanel Row(string setting) =>
             Active<WorldCustomizationSelectorPanel>().FirstOrDefault(p =>
                 Plain(p.nameLabel).StartsWith(setting, StringComparison.OrdinalIgnoreCase));
-
-        public static WorldCustomizationSelector Selector(IncreaseDecreasePanel steps) => steps.Setting;
 
         public static string Plain(TMP_Text text) => text == null ? "" : Regex.Replace(text.text, "<[^>]*>", "").Trim();
 
