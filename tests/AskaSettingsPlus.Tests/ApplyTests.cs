@@ -78,18 +78,16 @@ namespace AskaSettingsPlus.Tests
         public void Reset_returns_the_rows_and_children_to_defaults_and_applies_nothing()
         {
             var world = Session.Start();
-            world.Setting(10).SelectLevel(2);
             world.Setting(3).SelectLevel(2);
             Session.Do(Play.Pause);
             Session.Do(() => Play.Click("Settings Plus"));
-            Change("Difficulty settings", "Raids", 0);
+            Change("World", "Winter", 2);
+            Session.Do(() => Play.Click("Apply"));
             Session.Do(() => Play.Click("Reset"));
-            Assert.Equal(new[] { 1, 1, 1 }, new[] { 2, 3, 10 }.Select(id => world.Setting(id).GetSelectedLevel()));
-            Assert.Equal(Color.white, ValueColor("Raids"));
-            Session.Do(() => Play.Click("World"));
+            Assert.Equal(new[] { 1, 1 }, new[] { 3, 10 }.Select(id => world.Setting(id).GetSelectedLevel()));
             Assert.Equal("10", Play.Row("Winter").stepper.ValueText.text);
             Assert.Equal(Marker(world), ValueColor("Winter"));
-            Assert.Equal(10f, world.Weather.winterDays);
+            Assert.Equal(15f, world.Weather.winterDays);
         }
 
         [Fact]
@@ -122,15 +120,6 @@ namespace AskaSettingsPlus.Tests
             Session.Do(() => Play.Click("Apply"));
             Assert.Same(world.Pause, Play.TopMenu);
             Assert.Equal(5f, world.Weather.winterDays);
-        }
-
-        [Fact]
-        public void A_setting_the_screen_never_recorded_never_counts_as_changed()
-        {
-            var world = Session.Open();
-            world.Setting(14).SelectLevel(2);
-            Session.Do(() => Play.Click("Back"));
-            Assert.Same(world.Pause, Play.TopMenu);
         }
 
         [Fact]

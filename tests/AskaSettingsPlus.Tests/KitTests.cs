@@ -104,6 +104,7 @@ namespace AskaSettingsPlus.Tests
             var world = Session.Start();
             var source = Object.Instantiate(world.SetupPage.transform.Find("PageArea/ScrollLayout").gameObject);
             var sourceContent = source.GetComponent<ScrollRect>().content;
+            sourceContent.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.Unconstrained;
             new GameObject("Row A").AddComponent<RectTransform>().SetParent(sourceContent, false);
             new GameObject("Row B").AddComponent<RectTransform>().SetParent(sourceContent, false);
             var parent = new GameObject("Parent").AddComponent<RectTransform>();
@@ -120,6 +121,7 @@ namespace AskaSettingsPlus.Tests
             Assert.Null(page.GetComponent<GamepadScrollBehaviour>());
 
             var field = new GameObject("Field").AddComponent<TMP_InputField>();
+            field.transition = Selectable.Transition.None;
             new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(field.transform, false);
             var focus = new Color(1f, 0.5f, 0f);
             KitFieldFrame.Frame(field, focus);

@@ -99,6 +99,9 @@ namespace AskaSettingsPlus.Tests
             Assert.Equal("How the health of this world is set.\n\nTakes effect after the world reloads.", Described);
             Assert.Equal(OnScreen(Screen.Find("WorldSetupPage")).xMax + 8f, OnScreen(Box).xMin, 1);
             Assert.Equal(OnScreen(Play.Row("Health").transform).yMax, OnScreen(Box).yMax, 1);
+            Session.Do(() => Play.Select("Woodcutting"));
+            Assert.Equal("How the woodcutting bonus of this world is set.\n\n" +
+                "Takes effect at once: each character's proficiency moves by the change of this bonus.", Described);
             Session.Do(() => Play.UseController(false));
             Assert.Null(Described);
 

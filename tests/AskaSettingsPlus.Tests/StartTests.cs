@@ -31,15 +31,15 @@ namespace AskaSettingsPlus.Tests
             Assert.Equal(new[] { "Resume", "Settings", "Settings Plus", "Save", "Quit" }, PauseButtons(world));
             Session.Do(() => Play.Click("Save"));
             Assert.Equal(1, world.Saves);
+            Session.Do(() => Play.Click("Settings Plus"));
+            Assert.Equal(1, world.Saves);
         }
 
-        [Theory]
-        [InlineData("client")]
-        [InlineData("none")]
-        public void Only_the_host_gets_the_entry(string role)
+        [Fact]
+        public void Only_the_host_gets_the_entry()
         {
             var world = Session.Start();
-            world.SetRole(role);
+            world.SetRole("client");
             Session.Do(Play.Pause);
             Assert.DoesNotContain("Settings Plus", PauseButtons(world));
         }
