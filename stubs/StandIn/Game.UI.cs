@@ -91,8 +91,6 @@ namespace SandSailorStudio.UI
                 _selectionBuffer[0].Select();
         }
 
-        public virtual void OnDeactivate() { }
-
         public virtual void OnBackPressed() => Close();
 
         internal virtual void Setup(MenuParameters parameters) { }
@@ -154,7 +152,6 @@ namespace SandSailorStudio.UI
         private static void Deactivate(Menu menu)
         {
             menu.IsActive = false;
-            menu.OnDeactivate();
             menu.gameObject.SetActive(false);
         }
 

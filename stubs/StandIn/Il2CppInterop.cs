@@ -3,7 +3,6 @@
 // plain managed objects, and a "pointer" is a handle into a table of them, so class pointers, method
 // pointers and runtime_invoke still do their work.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -113,7 +112,7 @@ namespace Il2CppInterop.Runtime.Runtime
     public static unsafe class UnityVersionHandler
     {
         public static VersionSpecific.Class.INativeClassStruct Wrap(Il2CppClass* classPointer) =>
-            new VersionSpecific.Class.NativeClassStruct((nint)classPointer);
+            new VersionSpecific.Class.NativeClassStruct();
     }
 }
 
@@ -123,8 +122,6 @@ namespace Il2CppInterop.Runtime.Runtime.VersionSpecific.Class
 
     internal sealed class NativeClassStruct : INativeClassStruct
     {
-        internal NativeClassStruct(nint pointer) => Pointer = pointer;
-        public nint Pointer { get; }
         public bool HasReferences { get; set; }
     }
 }
@@ -178,20 +175,13 @@ namespace Il2CppInterop.Runtime.InteropTypes
 
 namespace Il2CppInterop.Runtime.InteropTypes.Arrays
 {
-    public abstract class Il2CppArrayBase<T> : Il2CppObjectBase, IEnumerable<T>
+    public abstract class Il2CppArrayBase<T> : Il2CppObjectBase
     {
         internal T[] Items;
 
         public int Length => Items.Length;
 
-        public T this[int index]
-        {
-            get => Items[index];
-            set => Items[index] = value;
-        }
-
-        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Items).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => Items.GetEnumerator();
+        public T this[int index] => Items[index];
     }
 
     public class Il2CppReferenceArray<T> : Il2CppArrayBase<T>, ICopyable where T : Il2CppObjectBase
@@ -248,11 +238,7 @@ namespace Il2CppSystem.Collections.Generic
 
         public int Count => Items.Count;
 
-        public T this[int index]
-        {
-            get => Items[index];
-            set => Items[index] = value;
-        }
+        public T this[int index] => Items[index];
 
         public void Add(T item) => Items.Add(item);
         public void Clear() => Items.Clear();

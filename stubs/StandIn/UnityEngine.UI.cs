@@ -13,17 +13,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+    public enum UnityEventCallState { Off = 0, RuntimeOnly = 2 }
 
-    public sealed class UnityAction : Il2CppSystem.MulticastDelegate
-    {
-        public void Invoke() => Call();
-    }
+    public sealed class UnityAction : Il2CppSystem.MulticastDelegate { }
 
     public sealed class UnityAction<T0> : Il2CppSystem.MulticastDelegate
     {
-        public void Invoke(T0 arg0) => Call(arg0);
-
         public static implicit operator UnityAction<T0>(Action<T0> d) => new() { Managed = d };
     }
 
@@ -135,7 +130,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
@@ -155,7 +150,7 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
         public Selectable selectOnUp { get; set; }
@@ -166,7 +161,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         public ColorBlock colors { get; set; } = new()
         {
@@ -204,8 +199,8 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand }
 
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new(800f, 600f);
@@ -279,7 +274,7 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize }
 
         public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
@@ -305,8 +300,8 @@ namespace TMPro
 {
     using UnityEngine;
 
-    public enum TextAlignmentOptions { TopLeft, Top, Left, Center, Right }
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate }
+    public enum TextAlignmentOptions { TopLeft, Center }
+    public enum TextOverflowModes { Overflow, Ellipsis }
 
     public abstract class TMP_Text : UnityEngine.UI.MaskableGraphic
     {

@@ -13,12 +13,12 @@ using Il2CppInterop.Runtime.InteropTypes;
 namespace UnityEngine
 {
     public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum RenderMode { ScreenSpaceOverlay }
+    public enum TextAnchor { UpperLeft, LowerCenter }
+    public enum FilterMode { Point }
     public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum SpriteMeshType { FullRect, Tight }
+    public enum SpriteMeshType { FullRect }
 
     public class Object : Il2CppSystem.Object
     {
@@ -246,8 +246,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -516,7 +514,6 @@ namespace UnityEngine
         public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
 
