@@ -77,10 +77,7 @@ namespace AskaSettingsPlus.Tests
         [Fact]
         public void Reset_returns_the_rows_and_children_to_defaults_and_applies_nothing()
         {
-            var world = Session.Start();
-            world.Setting(3).SelectLevel(2);
-            Session.Do(Play.Pause);
-            Session.Do(() => Play.Click("Settings Plus"));
+            var world = Session.Open(loaded => loaded.Setting(3).SelectLevel(2));
             Change("World", "Winter", 2);
             Session.Do(() => Play.Click("Apply"));
             Session.Do(() => Play.Click("Reset"));
@@ -125,10 +122,7 @@ namespace AskaSettingsPlus.Tests
         [Fact]
         public void Discard_restores_a_parent_before_its_children()
         {
-            var world = Session.Start();
-            world.Setting(3).SelectLevel(2);
-            Session.Do(Play.Pause);
-            Session.Do(() => Play.Click("Settings Plus"));
+            var world = Session.Open(loaded => loaded.Setting(3).SelectLevel(2));
             Change("Difficulty settings", "Raids", 0);
             Session.Do(() => Play.Click("Back"));
             Session.Do(() => Play.Click("Discard"));

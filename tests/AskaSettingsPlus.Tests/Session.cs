@@ -27,10 +27,11 @@ namespace AskaSettingsPlus.Tests
             Engine.Frame();
         }
 
-        // The pause menu, then its Settings Plus button.
-        internal static World Open()
+        // The pause menu, then its Settings Plus button; 'loaded' sets the world as a loaded save left it.
+        internal static World Open(Action<World> loaded = null)
         {
             var world = Start();
+            loaded?.Invoke(world);
             Do(Play.Pause);
             Do(() => Assert.True(Play.Click("Settings Plus")));
             return world;
