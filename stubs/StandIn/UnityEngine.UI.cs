@@ -323,7 +323,7 @@ namespace TMPro
             float charWidth = fontSize * 0.5f;
             int perLine = width > 0f ? Math.Max(1, (int)(width / charWidth)) : int.MaxValue;
             var lines = plain.Split('\n');
-            int count = lines.Sum(line => Math.Max(1, (line.Length + perLine - 1) / perLine));
+            int count = lines.Sum(line => 1 + Math.Max(0, line.Length - 1) / perLine);
             float longest = lines.Max(line => line.Length) * charWidth;
             return new Vector2(width > 0f ? Math.Min(longest, width) : longest, count * fontSize * 1.2f);
         }

@@ -571,24 +571,18 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
     }
 
+    // Nothing is rendered here, so a texture and a sprite keep none of what they are given.
     public sealed class Texture2D : Texture
     {
-        private Color[] _pixels;
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => _pixels = new Color[width * height];
-
-        public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
+        public void SetPixels(Color[] colors) { }
         public void Apply() { }
     }
 
     public sealed class Sprite : Object
     {
-        private Texture2D _texture;
-        private Rect _rect;
-        private Vector4 _border;
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
-            SpriteMeshType meshType, Vector4 border) =>
-            new() { _texture = texture, _rect = rect, _border = border };
+            SpriteMeshType meshType, Vector4 border) => new();
     }
 }

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using SandSailorStudio.Localization;
 using SandSailorStudio.UI;
-using SandSailorStudio.WorldGen;
 using SSSGame.UI;
 using StandIn;
 using TMPro;
@@ -98,7 +97,6 @@ GameObject EventSystemSelected() => UnityEngine.EventSystems.EventSystem.current
 
 void ShowWorld()
 {
-    var config = WorldCustomizationConfig.GetActive();
     foreach (var id in new[] { 1, 2, 3, 10, 11, 12, 13, 20, 21, 30, 31, 32, 40, 41, 42 })
     {
         var setting = world.Setting(id);

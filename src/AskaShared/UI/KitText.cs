@@ -34,9 +34,9 @@ namespace AskaShared.UI
         private String Text(String key, String language)
         {
             if (!_table.TryGetValue(key, out Dictionary<String, String> row))
-                {
-                    throw new KeyNotFoundException($"The kit's string table has no '{key}'.");
-                }
+            {
+                throw new KeyNotFoundException($"The kit's string table has no '{key}'.");
+            }
 
             return row.TryGetValue(language, out String text) && !String.IsNullOrEmpty(text) ? text : row[FallbackLanguage];
         }
