@@ -1,22 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using BepInEx;
-using BepInEx.Unity.IL2CPP;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using HarmonyX = HarmonyLib.Harmony;
 
 using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
-using Fusion;
-
-using SSSGame;
-using SSSGame.UI;
 using SandSailorStudio.WorldGen;
-using SandSailorStudio.Localization;
-using SandSailorStudio.UI;
 
 namespace AskaSettingsPlus
 {

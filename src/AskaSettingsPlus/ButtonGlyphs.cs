@@ -4,7 +4,6 @@ using SandSailorStudio.UI;
 using SSSGame;
 using SSSGame.UI;
 using UnityEngine;
-using UnityEngine.InputSystem;
 
 namespace AskaSettingsPlus
 {

@@ -1,5 +1,4 @@
 using AskaShared.Game;
-using AskaShared.UI;
 
 namespace AskaSettingsPlus
 {

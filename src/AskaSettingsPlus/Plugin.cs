@@ -10,7 +10,6 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using SandSailorStudio.UI;
 using SandSailorStudio.WorldGen;
 using SSSGame.Localization;
-using SSSGame.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

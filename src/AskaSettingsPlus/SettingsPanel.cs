@@ -1,9 +1,6 @@
-using BepInEx.Logging;
-using HarmonyLib;
 using Il2CppInterop.Runtime.Attributes;
 using System;
 using System.Collections.Generic;
-using System.Reflection.Emit;
 using System.Text;
 using Fusion;
 using SandSailorStudio.Localization;
@@ -11,7 +8,6 @@ using SandSailorStudio.WorldGen;
 using SSSGame;
 using SSSGame.Weather;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace AskaSettingsPlus
 {

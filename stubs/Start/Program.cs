@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using SandSailorStudio.Localization;
-using SandSailorStudio.UI;
 using SSSGame.UI;
 using StandIn;
 using TMPro;

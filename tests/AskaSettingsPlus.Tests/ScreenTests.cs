@@ -1,4 +1,3 @@
-using System.Linq;
 using SSSGame.UI;
 using StandIn;
 using TMPro;

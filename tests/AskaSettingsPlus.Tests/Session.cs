@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using AskaSettingsPlus;
 using StandIn;
 using Xunit;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using SSSGame.UI;
 using StandIn;
 using TMPro;
 using UnityEngine.UI;

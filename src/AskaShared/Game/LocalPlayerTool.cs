@@ -2,7 +2,6 @@ using System;
 using BepInEx.Logging;
 
 using UnityEngine;
-using Fusion;
 
 using SSSGame;
 using Il2CppInterop.Runtime;

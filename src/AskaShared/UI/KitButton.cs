@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using Il2CppInterop.Runtime.Injection;
 using UnityEngine;
 using UnityEngine.UI;
 

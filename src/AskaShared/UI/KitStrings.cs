@@ -1,24 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BepInEx.Logging;
 using System.IO;
 using System.Reflection;
-
-using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
-using UnityEngine.InputSystem;
-using BepInEx.Configuration;
-
-using SSSGame;
-using SSSGame.UI;
-using SandSailorStudio;
-using SandSailorStudio.WorldGen;
 using SandSailorStudio.Localization;
-using SandSailorStudio.UI;
-using Fusion;
-using AskaShared.UI;
-using AskaShared;
 
 namespace AskaShared.UI
 {
