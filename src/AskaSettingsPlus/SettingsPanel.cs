@@ -536,7 +536,7 @@ namespace AskaSettingsPlus
                 return;
             }
             // Apply keeps the changes and closes; discard restores opening levels and closes.
-            AskaShared.UI.KitConfirmDialog.Ask(AskaShared.UI.KitStrings.ApplyChangesMessage, 32000,
+            AskaShared.UI.KitConfirmDialog.Ask(AskaShared.UI.KitStrings.ApplyChangesMessage, SettingsScreen.SortingOrder,
                 ApplyAndClose, DiscardAndClose, Plugin.Log);
         }
 

@@ -502,7 +502,7 @@ internal sealed partial class SettingsScreen
         back.gameObject.AddComponent<UIMouseSoundEvent>();
         _backButton = Need(back.GetComponent<Button>(), "ButtonBack Button");
         UiParts.Hook(_backButton, Pressed(onBack), _listeners);
-        _applyButton = AddButton(back, "ButtonApply", "common.apply", 0, onApply);
+        _applyButton = AddButton(back, "ButtonApply", KitStrings.ApplyLabelKey, 0, onApply);
         // Indices 0 and 1 put apply and then reset above the back button in the column.
         _resetButton = AddButton(back, ResetButtonName, resetKey, 1, onReset);
         var applyRect = Need(_applyButton.GetComponent<RectTransform>(), "ButtonApply RectTransform");
@@ -584,10 +584,10 @@ internal sealed partial class SettingsScreen
     {
         // Expects four glyphs in order: apply, reset, first tab's side, last tab's side.
         if (_glyphs.Count == 0) return;
-        PlaceBeside(_glyphs[0], VisibleRect(_applyButton.transform), -1f);
-        PlaceBeside(_glyphs[1], VisibleRect(_resetButton.transform), -1f);
-        PlaceBeside(_glyphs[2], RectIn(_canvasRect, _pages[0].Tab.transform.Cast<RectTransform>()), -1f);
-        PlaceBeside(_glyphs[3],
+        PlaceBeside(_glyphs[ButtonGlyphs.Apply], VisibleRect(_applyButton.transform), -1f);
+        PlaceBeside(_glyphs[ButtonGlyphs.Reset], VisibleRect(_resetButton.transform), -1f);
+        PlaceBeside(_glyphs[ButtonGlyphs.SectionBefore], RectIn(_canvasRect, _pages[0].Tab.transform.Cast<RectTransform>()), -1f);
+        PlaceBeside(_glyphs[ButtonGlyphs.SectionAfter],
             RectIn(_canvasRect, _pages[_pages.Count - 1].Tab.transform.Cast<RectTransform>()), 1f);
     }
 

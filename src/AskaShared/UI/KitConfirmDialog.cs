@@ -78,7 +78,7 @@ internal static class KitConfirmDialog
             {
                 Title = "",
                 Message = message,
-                ConfirmMessage = "common.apply",
+                ConfirmMessage = KitStrings.ApplyLabelKey,
                 CancelMessage = DiscardKey,
                 OnConfirm = OnConfirm,
                 OnCancel = OnCancel,
