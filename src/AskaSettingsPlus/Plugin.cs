@@ -163,11 +163,9 @@ internal sealed class SettingRows
         if (steps != null && steps.ValueText == null)
             steps = null;
 
-        var rect = go.GetComponent<RectTransform>();
-
         return new SettingRow
         {
-            Rect = rect,
+            Rect = go.GetComponent<RectTransform>(),
             Selectable = go.GetComponent<Selectable>(),
             Description = SettingsPanel.Localize(setting.descriptionKey),
             Control = control,

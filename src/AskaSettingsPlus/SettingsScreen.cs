@@ -816,10 +816,9 @@ internal sealed partial class SettingsScreen
     private KitNote BuildNote(RectTransform topButton)
     {
         Canvas.ForceUpdateCanvases();
-        var canvasRect = _canvas.GetComponent<RectTransform>();
-        Rect frame = RectIn(canvasRect, _frame);
+        Rect frame = RectIn(_canvasRect, _frame);
         // The note's bottom sits one line height above NoteGap over the top button's top.
-        float bottom = RectIn(canvasRect, topButton).yMax + NoteGap + NoteLineHeight;
+        float bottom = RectIn(_canvasRect, topButton).yMax + NoteGap + NoteLineHeight;
         var text = UiParts.CloneInto(KitHeader.Title(_headerTemplate).transform, _canvas.transform)
             .GetComponent<TMP_Text>();
         text.name = "Note";
