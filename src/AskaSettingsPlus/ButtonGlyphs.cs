@@ -15,11 +15,6 @@ namespace AskaSettingsPlus
     // from the prefab's controls page and are bound to the game's page-navigation action.
     internal static class ButtonGlyphs
     {
-        /// <summary>
-        /// Indexes into the returned list follow the order of the Clone calls in Add, matching
-        /// Apply, Reset, SectionBefore and SectionAfter below; reordering either side breaks every
-        /// caller that indexes by these constants.
-        /// </summary>
         private const string ApplyGlyph = "Panel/ButtonApply/Glyph";
         private const string ResetGlyph = "Panel/ButtonReset/Glyph";
 
@@ -28,6 +23,11 @@ namespace AskaSettingsPlus
         private const string StripStartGlyph = "Panel/ControlsPage/Keyboard & Gamepad/TabsButtons/LayoutGroup/Tutorial";
         private const string StripEndGlyph = "Panel/ControlsPage/Keyboard & Gamepad/TabsButtons/LayoutGroup/Tutorial (1)";
 
+        /// <summary>
+        /// Indexes into the returned list follow the order of the Clone calls in Add, matching
+        /// Apply, Reset, SectionBefore and SectionAfter below; reordering either side breaks every
+        /// caller that indexes by these constants.
+        /// </summary>
         internal const int Apply = 0;
         internal const int Reset = 1;
         internal const int SectionBefore = 2;

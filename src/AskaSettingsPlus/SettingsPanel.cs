@@ -27,7 +27,7 @@ namespace AskaSettingsPlus
 
         // Sections that exist only in a new game (the pregame Start screen). Shown
         // only while ShowStartOnlySections is true, for trying settings out.
-        private static readonly string[] DevExtraSectionKeys =
+        private static readonly string[] StartOnlySectionKeys =
         {
             "custom.start.villagers", "custom.start.items",
         };
@@ -229,8 +229,8 @@ namespace AskaSettingsPlus
             for (int i = 0; i < AllowedSectionKeys.Length; i++)
                 if (AllowedSectionKeys[i] == key) return true;
             if (ShowStartOnlySections)
-                for (int i = 0; i < DevExtraSectionKeys.Length; i++)
-                    if (DevExtraSectionKeys[i] == key) return true;
+                for (int i = 0; i < StartOnlySectionKeys.Length; i++)
+                    if (StartOnlySectionKeys[i] == key) return true;
             return false;
         }
 
